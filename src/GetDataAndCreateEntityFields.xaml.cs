@@ -16,7 +16,6 @@ using Microsoft.Xrm.Sdk.Query; // in Microsoft.Xrm.Sdk.dll
 using Microsoft.Xrm.Sdk.Metadata; // in Microsoft.Xrm.Sdk.dll
 using Microsoft.Xrm.Sdk.Metadata.Query; // in Microsoft.Xrm.Sdk.dll
 using Microsoft.Xrm.Sdk.WebServiceClient; // in Microsoft.Xrm.Sdk.dll
-using Microsoft.Xrm.Tooling.Connector;
 using Microsoft.Win32;
 
 namespace TestWpfApplication
