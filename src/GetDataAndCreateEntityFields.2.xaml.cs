@@ -658,6 +658,7 @@ namespace TestWpfApplication
 
                 eAnnotation.Attributes.Add("documentbody", sBodyString);
                 eAnnotation.Attributes.Add("mimetype", sApplicationType);
+                eAnnotation.Attributes.Add("objectid", new EntityReference(sAuditDataEntityLogicalName, gEFCTAuditData));
 
                 objService.Create(eAnnotation);
             }
@@ -878,6 +879,8 @@ namespace TestWpfApplication
                 // The stopwatch stops before the attachments and the PDF are made, so the reported
                 // time covers only the spreadsheet processing and publishing.
                 stopWatch.Stop();
+
+                CreateEFCTAuditRecord("efct_efctauditdata", ref gEFCTAuditData);
 
                 // A plain entity creation has no spreadsheet, so the spreadsheet is attached only
                 // for the other process types.
