@@ -200,12 +200,12 @@ namespace TestWpfApplication
                 sEntityOwnership = sEntityOwnership.Replace("System.Windows.Controls.ComboBoxItem: ", "");
                 GetDataAndCreateEntityFields.sEntityOwnershipOrDisplayNameGlobal = sEntityOwnership;
 
-                // The required values are checked first, then the file is checked for being open,
-                // then the trial or licence status; each failure stops before any call that
-                // changes the organisation.
+                // The required values are checked first, then, for the process types that use a
+                // file, the file is checked for being open, then the trial or licence status; each
+                // failure stops before any call that changes the organisation.
                 if (IsAllowedToCreate(sProcessType, sEntityOwnership, sEntityDisplayName, sPrimaryFieldDisplayName, sOptionSetDifference, sExcelFilePath))
                 {
-                    if (!ProcessExcelAndOpenWithoutError(GetDataAndCreateEntityFields.sExcelFilePathGlobal))
+                    if (!GetDataAndCreateEntityFields.sProcessTypeGlobal.Equals("Entity Creation") && !ProcessExcelAndOpenWithoutError(GetDataAndCreateEntityFields.sExcelFilePathGlobal))
                     {
                         throw new Exception(string.Format("File at location \"{0}\" is opened." + Environment.NewLine + "Please close it and try again.", GetDataAndCreateEntityFields.sExcelFilePathGlobal));
                     }
