@@ -210,7 +210,7 @@ namespace TestWpfApplication
                     }
                     if (textBox_DummyELD.IsVisible)
                     {
-                        textBox_DummyELD.Visibility = Visibility.Visible;
+                        textBox_DummyELD.Visibility = Visibility.Hidden;
                     }
                     if (textBox_SolutionPrefixCopyELN.IsVisible)
                     {
@@ -223,6 +223,10 @@ namespace TestWpfApplication
                     if (label_PrimaryFieldLogicalName.IsVisible)
                     {
                         label_PrimaryFieldLogicalName.Visibility = Visibility.Hidden;
+                    }
+                    if (textBox_DummyPFLD.IsVisible)
+                    {
+                        textBox_DummyPFLD.Visibility = Visibility.Hidden;
                     }
                     if (textBox_SolutionPrefixCopyPFLN.IsVisible)
                     {
