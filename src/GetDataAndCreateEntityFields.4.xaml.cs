@@ -43,6 +43,7 @@ namespace TestWpfApplication
                 switch (sStringFormat)
                 {
                     case "None":
+                    default:
                         intAttribute.Format = IntegerFormat.None;
                         // Limits must parse as int; empty text leaves the platform default, and
                         // non-numeric or out-of-range text throws.
@@ -63,9 +64,6 @@ namespace TestWpfApplication
                         break;
                     case "Language":
                         intAttribute.Format = IntegerFormat.Language;
-                        break;
-                    default:
-                        intAttribute.Format = IntegerFormat.None;
                         break;
                 }
 
