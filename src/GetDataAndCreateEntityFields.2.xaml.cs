@@ -349,16 +349,19 @@ namespace TestWpfApplication
         }
 
         /// <summary>
-        /// The option set spacing is kept at 1 or more. An empty or non-positive value becomes "1",
-        /// and a positive value is written back in its normalised form, so "007" becomes "7".
+        /// The option set spacing is kept at 1 or more. An empty, non-numeric or non-positive value
+        /// becomes "1", and a positive value is written back in its normalised form, so "007"
+        /// becomes "7".
         /// </summary>
         private void textBox_OptionSetDifference_LostFocus(object objSender, RoutedEventArgs objEvent)
         {
+            int iOptionSetDifference = 0;
+
             if (!String.IsNullOrEmpty(textBox_OptionSetDifference.Text))
             {
-                if (int.Parse(textBox_OptionSetDifference.Text) > 0)
+                if (int.TryParse(textBox_OptionSetDifference.Text, out iOptionSetDifference) && iOptionSetDifference > 0)
                 {
-                    textBox_OptionSetDifference.Text = int.Parse(textBox_OptionSetDifference.Text).ToString();
+                    textBox_OptionSetDifference.Text = iOptionSetDifference.ToString();
                 }
                 else
                 {
@@ -372,14 +375,17 @@ namespace TestWpfApplication
         }
 
         /// <summary>
-        /// The length may not exceed 4000. A larger value is reset to 100 with a warning, an empty
-        /// value becomes 100, and other values are left as typed.
+        /// The length may not exceed 4000. A larger value, or one that is not a whole number, is
+        /// reset to 100 with a warning, an empty value becomes 100, and other values are left as
+        /// typed.
         /// </summary>
         private void textBox_PrimaryFieldLength_LostFocus(object objSender, RoutedEventArgs objEvent)
         {
+            int iPrimaryFieldLength = 0;
+
             if (!String.IsNullOrEmpty(textBox_PrimaryFieldLength.Text))
             {
-                if (int.Parse(textBox_PrimaryFieldLength.Text) > 4000)
+                if (!int.TryParse(textBox_PrimaryFieldLength.Text, out iPrimaryFieldLength) || iPrimaryFieldLength > 4000)
                 {
                     MessageBox.Show("Length can't be greater than 4000. It is been set to \"100\".", "Error Occured", MessageBoxButton.OK, MessageBoxImage.Hand);
                     textBox_PrimaryFieldLength.Text = "100";
