@@ -460,7 +460,7 @@ namespace TestWpfApplication
                 ComboBox cmbTemp = objSender as ComboBox;
                 // The ComboBoxItem type prefix is removed here as well, so the tooltip shows only
                 // the item's text.
-                string value = cmbTemp.SelectedValue.ToString().Replace("System.Windows.Controls.ComboBoxItem: ", "");
+                string value = Convert.ToString(cmbTemp.SelectedValue).Replace("System.Windows.Controls.ComboBoxItem: ", "");
 
                 if (!String.IsNullOrEmpty(value))
                 {
