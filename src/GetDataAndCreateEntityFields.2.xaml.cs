@@ -900,7 +900,7 @@ namespace TestWpfApplication
                     // why it is missing, and the PDF is still made and attached.
                     if (ProcessExcelAndOpenWithoutError(sExcelFilePathGlobal))
                     {
-                        CreateAttachments("efct_efctauditdata", sExcelFilePathGlobal, sDateTime, "application\\ms-excel", gEFCTAuditData);
+                        CreateAttachments("efct_efctauditdata", sExcelFilePathGlobal, sDateTime, "application/vnd.ms-excel", gEFCTAuditData);
                     }
                     else
                     {
@@ -913,7 +913,7 @@ namespace TestWpfApplication
                 // back through the ref arguments.
                 GeneratePDF(ref sFileName, ref sFileLocation, sDateTime);
 
-                CreateAttachments("efct_efctauditdata", sFileLocation, sDateTime, "application\\pdf", gEFCTAuditData, sFileName);
+                CreateAttachments("efct_efctauditdata", sFileLocation, sDateTime, "application/pdf", gEFCTAuditData, sFileName);
 
 
                 /******************************************************************ADDING EXECUTION TIME TO THE STRING BUILDER******************************************************************/
