@@ -540,39 +540,39 @@ namespace TestWpfApplication
             try
             {
                 SetEntityOwnershipAndSelectEntities();
-                string sPublisherName = string.Empty;
+                string sSolutionName = string.Empty;
                 string sPublisherID = string.Empty;
-                string sOptionSetPrefix = string.Empty;
-                string sEntityPrefix = string.Empty;
-                string sPublisherUniqueName = string.Empty;
+                string sSolutionValue = string.Empty;
+                string sPublisherPrefixes = string.Empty;
+                string sSolutionUniqueName = string.Empty;
                 
                 EntityCollection objPublisherData = GetPublishers();
                 foreach (Entity objEntity in GetSolutions().Entities)
                 {
-                    sPublisherName = objEntity.Attributes.Contains("friendlyname") ? objEntity.GetAttributeValue<string>("friendlyname") : "Solution Name is Empty";
-                    sPublisherUniqueName = objEntity.Attributes.Contains("uniquename") ? objEntity.GetAttributeValue<string>("uniquename") : "Solution Unique Name is Empty";
+                    sSolutionName = objEntity.Attributes.Contains("friendlyname") ? objEntity.GetAttributeValue<string>("friendlyname") : "Solution Name is Empty";
+                    sSolutionUniqueName = objEntity.Attributes.Contains("uniquename") ? objEntity.GetAttributeValue<string>("uniquename") : "Solution Unique Name is Empty";
                     // Solutions lacking either name are skipped, so they never appear in the combo
                     // box or in the lookup dictionary.
-                    if (!sPublisherName.Equals("Solution Name is Empty") && !sPublisherUniqueName.Equals("Solution Unique Name is Empty"))
+                    if (!sSolutionName.Equals("Solution Name is Empty") && !sSolutionUniqueName.Equals("Solution Unique Name is Empty"))
                     {
-                        sPublisherName = sPublisherName + " (Unique Name: " + sPublisherUniqueName + ")";
+                        sSolutionName = sSolutionName + " (Unique Name: " + sSolutionUniqueName + ")";
                         // Both lists are checked so that a solution is listed once even if its
                         // friendly name or unique name repeats; the display text and unique name
                         // lists are not kept index-aligned after the sort below.
-                        if ((!(liSolutionData.Contains(sPublisherName))) && (!(liSolutionDataUniqueName.Contains(sPublisherUniqueName))))
+                        if ((!(liSolutionData.Contains(sSolutionName))) && (!(liSolutionDataUniqueName.Contains(sSolutionUniqueName))))
                         {
-                            liSolutionData.Add(sPublisherName);
-                            liSolutionDataUniqueName.Add(sPublisherUniqueName);
+                            liSolutionData.Add(sSolutionName);
+                            liSolutionDataUniqueName.Add(sSolutionUniqueName);
 
                         }
 
-                        if (!(dictSolutionData.ContainsKey(sPublisherName)))
+                        if (!(dictSolutionData.ContainsKey(sSolutionName)))
                         {
                             // The publisher id is taken from the solution's "publisherid"
                             // reference; it is keyed by the display text so that the selection
                             // handler can look it up from the combo box item alone.
-                            sPublisherID = sPublisherUniqueName + "::" + objEntity.GetAttributeValue<EntityReference>("publisherid").Id.ToString();
-                            dictSolutionData.Add(sPublisherName, sPublisherID);
+                            sSolutionValue = sSolutionUniqueName + "::" + objEntity.GetAttributeValue<EntityReference>("publisherid").Id.ToString();
+                            dictSolutionData.Add(sSolutionName, sSolutionValue);
                         }
                     }
                 }
@@ -581,18 +581,18 @@ namespace TestWpfApplication
                 {
                     // Publishers are keyed by their Guid text, which matches the Guid written
                     // after "::" in the solution data above.
-                    sPublisherName = objEntity.Id.ToString();
-                    if (!(liPublisherData.Contains(sPublisherName)))
+                    sPublisherID = objEntity.Id.ToString();
+                    if (!(liPublisherData.Contains(sPublisherID)))
                     {
-                        liPublisherData.Add(sPublisherName);
+                        liPublisherData.Add(sPublisherID);
                     }
 
-                    if (!(dictPublisherData.ContainsKey(sPublisherName)))
+                    if (!(dictPublisherData.ContainsKey(sPublisherID)))
                     {
                         // GetAttributeValue<int> gives 0 when the option value prefix is absent,
                         // so such a publisher shows "0" as its option set prefix.
-                        sOptionSetPrefix = objEntity.GetAttributeValue<string>("customizationprefix") + "::" + objEntity.GetAttributeValue<int>("customizationoptionvalueprefix").ToString();
-                        dictPublisherData.Add(sPublisherName, sOptionSetPrefix);
+                        sPublisherPrefixes = objEntity.GetAttributeValue<string>("customizationprefix") + "::" + objEntity.GetAttributeValue<int>("customizationoptionvalueprefix").ToString();
+                        dictPublisherData.Add(sPublisherID, sPublisherPrefixes);
                     }
                 }
                 // Sorting happens before binding, so index 0 is the first solution alphabetically
@@ -611,8 +611,8 @@ namespace TestWpfApplication
 
         private void comboBox_Publisher_SelectionChanged(object objSender, SelectionChangedEventArgs objEvent)
         {
-            string[] sPublisherValues = null;
-            string[] sPublisherID = null;
+            string[] sSolutionValues = null;
+            string[] sPublisherPrefixes = null;
             try
             {
                 // All prefix boxes are cleared first so that a solution without a matching
@@ -622,28 +622,28 @@ namespace TestWpfApplication
                 textBox_SolutionPrefixCopyELN.Text = string.Empty;
                 textBox_SolutionPrefixCopyPFLN.Text = string.Empty;
 
-                string SelectedSolution = (objSender as ComboBox).SelectedItem as string;
+                string sSelectedSolution = (objSender as ComboBox).SelectedItem as string;
                 // The lookup is guarded because the selected item can be absent from the
                 // dictionary; in that case the prefix boxes stay empty.
-                if(dictSolutionData.ContainsKey(SelectedSolution))
+                if(dictSolutionData.ContainsKey(sSelectedSolution))
                 {
                     // The stored value is "uniquename::publisherGuid"; collapsing "::" to ":" lets
                     // a char split yield [uniquename, guid]. A unique name or prefix containing a
                     // colon would shift the parts, so index 1 would no longer be the publisher id.
-                    sPublisherValues = dictSolutionData[SelectedSolution].Replace("::", ":").Split(':');
-                    GetDataAndCreateEntityFields.sSolutionUniqueNameGlobal = sPublisherValues[0];
-                    if (dictPublisherData.ContainsKey(sPublisherValues[1]))
+                    sSolutionValues = dictSolutionData[sSelectedSolution].Replace("::", ":").Split(':');
+                    GetDataAndCreateEntityFields.sSolutionUniqueNameGlobal = sSolutionValues[0];
+                    if (dictPublisherData.ContainsKey(sSolutionValues[1]))
                     {
                         // The publisher value is "customizationprefix::optionvalueprefix", so
                         // index 0 fills the solution prefix boxes and index 1 the option set
                         // prefix box. Example: "new::10000" gives "new" and "10000", and the copy
                         // boxes show "new_".
-                        sPublisherID = dictPublisherData[sPublisherValues[1]].Replace("::", ":").Split(':');
+                        sPublisherPrefixes = dictPublisherData[sSolutionValues[1]].Replace("::", ":").Split(':');
 
-                        textBox_SolutionPrefix.Text = sPublisherID[0];
-                        textBox_OptionSetPrefix.Text = sPublisherID[1];
-                        textBox_SolutionPrefixCopyELN.Text = sPublisherID[0] + "_";
-                        textBox_SolutionPrefixCopyPFLN.Text = sPublisherID[0] + "_";
+                        textBox_SolutionPrefix.Text = sPublisherPrefixes[0];
+                        textBox_OptionSetPrefix.Text = sPublisherPrefixes[1];
+                        textBox_SolutionPrefixCopyELN.Text = sPublisherPrefixes[0] + "_";
+                        textBox_SolutionPrefixCopyPFLN.Text = sPublisherPrefixes[0] + "_";
                     }
                 }
 
