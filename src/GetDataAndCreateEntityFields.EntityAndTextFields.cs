@@ -277,7 +277,7 @@ namespace TestWpfApplication
                 }
 
                 // Create the request.
-                StringAttributeMetadata sLengthAttributeMetadata = new StringAttributeMetadata
+                StringAttributeMetadata objStringAttribute = new StringAttributeMetadata
                 {
                     SchemaName = sFieldSchemaName,
                     LogicalName = sFieldSchemaName.ToLower(),
@@ -291,7 +291,7 @@ namespace TestWpfApplication
                 CreateAttributeRequest createAttributeRequest = new CreateAttributeRequest
                 {
                     EntityName = sEntityLogicalName,
-                    Attribute = sLengthAttributeMetadata
+                    Attribute = objStringAttribute
                 };
 
                 // The same "Solution Unique Name is Empty" marker decides whether the field is
@@ -329,7 +329,7 @@ namespace TestWpfApplication
             try
             {
                 // Create the request.
-                MemoAttributeMetadata sMultilineTextAttributeMetadata = new MemoAttributeMetadata
+                MemoAttributeMetadata objMultiLineTextAttribute = new MemoAttributeMetadata
                 {
                     SchemaName = sFieldSchemaName,
                     LogicalName = sFieldSchemaName.ToLower(),
@@ -343,7 +343,7 @@ namespace TestWpfApplication
                 CreateAttributeRequest createAttributeRequest = new CreateAttributeRequest
                 {
                     EntityName = sEntityLogicalName,
-                    Attribute = sMultilineTextAttributeMetadata
+                    Attribute = objMultiLineTextAttribute
                 };
 
                 // Same marker check as for single-line fields: only a real solution name is put on

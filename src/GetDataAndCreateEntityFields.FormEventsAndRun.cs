@@ -27,16 +27,16 @@ namespace TestWpfApplication
         {
             try
             {
-                string itemOneText = comboBox_CreationUpdation.Text;
+                string sProcessTypeText = comboBox_CreationUpdation.Text;
                 // For a ComboBoxItem, SelectedValue.ToString() gives the type name, a colon and
                 // the content. Removing that prefix leaves the item's visible text, which is
                 // compared below.
-                string selectedItem = comboBox_CreationUpdation.SelectedValue.ToString();
-                selectedItem = selectedItem.Replace("System.Windows.Controls.ComboBoxItem: ", "");
+                string sProcessType = comboBox_CreationUpdation.SelectedValue.ToString();
+                sProcessType = sProcessType.Replace("System.Windows.Controls.ComboBoxItem: ", "");
 
                 // Both entity modes share this branch. Field Creation falls through to the next
                 // branch, and any other text changes nothing.
-                if (!String.IsNullOrEmpty(itemOneText) && (selectedItem.Equals("Entity and Field Creation") || selectedItem.Equals("Entity Creation")))
+                if (!String.IsNullOrEmpty(sProcessTypeText) && (sProcessType.Equals("Entity and Field Creation") || sProcessType.Equals("Entity Creation")))
                 {
                     label_EntityDiplayName.Content = "Entity Display Name";
                     textBox_EntityDisplayName.IsReadOnly = false;
@@ -123,7 +123,7 @@ namespace TestWpfApplication
 
                     // Entity Creation needs no spreadsheet and no option set spacing, so those
                     // controls are collapsed. Entity and Field Creation shows them.
-                    Visibility vSetIfItIsEntityCreation = (selectedItem.Equals("Entity Creation") ? Visibility.Collapsed : Visibility.Visible);
+                    Visibility vSetIfItIsEntityCreation = (sProcessType.Equals("Entity Creation") ? Visibility.Collapsed : Visibility.Visible);
 
                     label_OptionSetDifference.Visibility = vSetIfItIsEntityCreation;
                     textBox_DummyOSD.Visibility = vSetIfItIsEntityCreation;
@@ -131,12 +131,12 @@ namespace TestWpfApplication
                     label_ExcelFile.Visibility = vSetIfItIsEntityCreation;
                     button_ChooseFile.Visibility = vSetIfItIsEntityCreation;
 
-                    if (selectedItem.Equals("Entity Creation"))
+                    if (sProcessType.Equals("Entity Creation"))
                     {
                         label_ExcelFilePath.Visibility = Visibility.Collapsed;
                         textBox_ExcelFilePath.Visibility = Visibility.Collapsed;
                     }
-                    else if (selectedItem.Equals("Entity and Field Creation"))
+                    else if (sProcessType.Equals("Entity and Field Creation"))
                     {
                         // The path box is shown only once a file has been chosen, so an empty path
                         // never shows up as a blank row.
@@ -167,7 +167,7 @@ namespace TestWpfApplication
                     // left without a selection.
                     comboBox_EntityOwnership.SelectedIndex = 0;
                 }
-                else if (selectedItem.Equals("Field Creation"))
+                else if (sProcessType.Equals("Field Creation"))
                 {
                     // In Field Creation this combo box picks the target entity. The activity flag
                     // is cleared so a hidden check cannot carry over into the run.
@@ -764,7 +764,7 @@ namespace TestWpfApplication
         private static bool IsFieldStringFormat(string sEntityLogicalName, string sAttributeLogicalName)
         {
             RetrieveAttributeRequest retrieveAttributeRequest = null;
-            bool bClosed = false;
+            bool bIsStringField = false;
 
             try
             {
@@ -777,10 +777,10 @@ namespace TestWpfApplication
 
                 if (((RetrieveAttributeResponse)objService.Execute(retrieveAttributeRequest)).AttributeMetadata.AttributeType.ToString().Equals("String"))
                 {
-                    bClosed = true;
+                    bIsStringField = true;
                 }
                  
-                return bClosed;
+                return bIsStringField;
             }
             catch (Exception ex)
             {

@@ -68,7 +68,7 @@ namespace TestWpfApplication
                 }
 
 
-                var intIntegerRequest = new CreateAttributeRequest
+                var objIntegerRequest = new CreateAttributeRequest
                 {
                     EntityName = sEntityLogicalName,
                     Attribute = intAttribute
@@ -78,10 +78,10 @@ namespace TestWpfApplication
                 // outside any named solution.
                 if (!sSolutionUniqueNameGlobal.Equals("Solution Unique Name is Empty"))
                 {
-                    intIntegerRequest.SolutionUniqueName = sSolutionUniqueNameGlobal;
+                    objIntegerRequest.SolutionUniqueName = sSolutionUniqueNameGlobal;
                 }
                 
-                objService.Execute(intIntegerRequest);
+                objService.Execute(objIntegerRequest);
                 // The line is logged only after Execute returns, so the log lists only fields that
                 // were actually created.
                 sStringBuilderText.AppendLine("\t - " + sFieldDisplayName + " attribute has been added to the entity.");
@@ -344,8 +344,8 @@ namespace TestWpfApplication
                 // 1234 gives 12340000; arrArguments[4] is the step, so a step of 1 numbers three
                 // choices 12340000, 12340001, 12340002. A base longer than six digits overflows
                 // int and int.Parse throws.
-                var value = int.Parse(arrArguments[1] + "0000");
-                var identity = int.Parse(arrArguments[4]);
+                var iOptionValue = int.Parse(arrArguments[1] + "0000");
+                var iOptionSetDifference = int.Parse(arrArguments[4]);
 
                 var objBooleanAttribute = new BooleanAttributeMetadata();
                 var objPicklistAttributeMetadata = new PicklistAttributeMetadata();
@@ -429,8 +429,8 @@ namespace TestWpfApplication
                 {
                     foreach (var individualValue in strValuesArray)
                     {
-                        InsertOptions(sEntityLogicalName, sFieldSchemaName.ToLower(), individualValue.Trim(), value);
-                        value = value + identity;
+                        InsertOptions(sEntityLogicalName, sFieldSchemaName.ToLower(), individualValue.Trim(), iOptionValue);
+                        iOptionValue = iOptionValue + iOptionSetDifference;
                     }
                 }
 
@@ -457,7 +457,7 @@ namespace TestWpfApplication
             {
                 // The relationship must name the referenced entity's primary key, so it is looked
                 // up first; a missing referenced entity fails here before any request is built.
-                var nReferencedAttribute = GetEntityPrimaryKey(sReferencedEntityLogicalName);
+                var sReferencedAttribute = GetEntityPrimaryKey(sReferencedEntityLogicalName);
 
                 var req = new CreateOneToManyRequest
                 {
@@ -486,7 +486,7 @@ namespace TestWpfApplication
                             Unshare = CascadeType.NoCascade
                         },
                         ReferencedEntity = sReferencedEntityLogicalName,
-                        ReferencedAttribute = nReferencedAttribute,
+                        ReferencedAttribute = sReferencedAttribute,
                         ReferencingEntity = sEntityLogicalName,
                         SchemaName = sSolutionPrefix + sReferencedEntityLogicalName.Replace(sSolutionPrefix, "") + "_" + sEntityLogicalName.Replace(sSolutionPrefix, "") + "_" + sFieldSchemaName.Replace(sSolutionPrefix, "")
                     },

@@ -324,12 +324,12 @@ namespace TestWpfApplication
                 // RetrieveAsIfPublished returns metadata including unpublished changes, so
                 // entities created earlier in the same run without publishing are found.
                 retrieveEntityRequest.RetrieveAsIfPublished = true;
-                RetrieveEntityResponse retrieveAccountEntityResponse = (RetrieveEntityResponse)objService.Execute(retrieveEntityRequest);
+                RetrieveEntityResponse retrieveEntityResponse = (RetrieveEntityResponse)objService.Execute(retrieveEntityRequest);
                 // The primary key is written to the report before being returned, and lower-cased
                 // in both places.
-                sStringBuilderText.AppendLine("For Entity with Logical name " + sEntityLogicalName + ", Primary Key is :: " + retrieveAccountEntityResponse.EntityMetadata.PrimaryIdAttribute.ToLower());
+                sStringBuilderText.AppendLine("For Entity with Logical name " + sEntityLogicalName + ", Primary Key is :: " + retrieveEntityResponse.EntityMetadata.PrimaryIdAttribute.ToLower());
 
-                return retrieveAccountEntityResponse.EntityMetadata.PrimaryIdAttribute.ToLower();
+                return retrieveEntityResponse.EntityMetadata.PrimaryIdAttribute.ToLower();
             }
             catch (Exception ex)
             {
@@ -346,7 +346,7 @@ namespace TestWpfApplication
         /// <returns></returns>
         private static AttributeRequiredLevelManagedProperty GetAttributeRequiredLevelProperty(String sFieldRequirementLevel)
         {
-            AttributeRequiredLevelManagedProperty temp = null;
+            AttributeRequiredLevelManagedProperty objRequiredLevel = null;
             try
             {
                 // Matching is exact and case-sensitive against the spreadsheet text; anything
@@ -354,19 +354,19 @@ namespace TestWpfApplication
                 switch (sFieldRequirementLevel)
                 {
                     case "Optional":
-                        temp = new AttributeRequiredLevelManagedProperty(AttributeRequiredLevel.None);
+                        objRequiredLevel = new AttributeRequiredLevelManagedProperty(AttributeRequiredLevel.None);
                     break;
                     case "Business Required":
-                        temp = new AttributeRequiredLevelManagedProperty(AttributeRequiredLevel.ApplicationRequired);
+                        objRequiredLevel = new AttributeRequiredLevelManagedProperty(AttributeRequiredLevel.ApplicationRequired);
                         break;
                     case "Business Recommended":
-                        temp = new AttributeRequiredLevelManagedProperty(AttributeRequiredLevel.Recommended);
+                        objRequiredLevel = new AttributeRequiredLevelManagedProperty(AttributeRequiredLevel.Recommended);
                         break;
                     default:
-                        temp = new AttributeRequiredLevelManagedProperty(AttributeRequiredLevel.None);
+                        objRequiredLevel = new AttributeRequiredLevelManagedProperty(AttributeRequiredLevel.None);
                         break;
                 } 
-                return temp;
+                return objRequiredLevel;
             }
             catch (Exception ex)
             {
