@@ -71,7 +71,7 @@ namespace TestWpfApplication
                 string sEntitySchemaName = string.Empty;
                 string sPrimaryFieldSchemaName = string.Empty;
 
-                StringAttributeMetadata primaryAttribute = new StringAttributeMetadata();
+                StringAttributeMetadata primaryAttribute = null;
 
                 // The entity schema name is taken as already built in the shared field, so the
                 // prefix argument is not applied to it here; that field must be set before this
@@ -250,7 +250,7 @@ namespace TestWpfApplication
 
                 // Any format text not listed, including null, falls back to plain Text instead of
                 // failing.
-                StringFormatName sFormatName = new StringFormatName();
+                StringFormatName sFormatName = null;
                 switch (sStringFormat)
                 {
                     case "Text":

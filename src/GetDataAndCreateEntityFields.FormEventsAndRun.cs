@@ -519,7 +519,7 @@ namespace TestWpfApplication
                     {
                         // The label shown comes from the first localized label, not from the user
                         // label checked above. The logical name is lower-cased for matching.
-                        AddEntityAndLogicalNamesToList(emEntity.DisplayName.LocalizedLabels[0].Label.ToString(), emEntity.LogicalName.ToLower());
+                        AddEntityAndLogicalNamesToList(emEntity.DisplayName.LocalizedLabels[0].Label, emEntity.LogicalName.ToLower());
                     }
                 }
 
@@ -796,7 +796,7 @@ namespace TestWpfApplication
         {
             List<string> lstEntityAttributeNames = new List<string>();
             RetrieveEntityRequest retrieveEntityRequest = new RetrieveEntityRequest();
-            RetrieveEntityResponse retrieveEntityResponse = new RetrieveEntityResponse();
+            RetrieveEntityResponse retrieveEntityResponse = null;
 
             try
             {

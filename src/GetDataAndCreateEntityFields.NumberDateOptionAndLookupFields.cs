@@ -347,9 +347,9 @@ namespace TestWpfApplication
                 var iOptionValue = int.Parse(arrArguments[1] + "0000");
                 var iOptionSetDifference = int.Parse(arrArguments[4]);
 
-                var objBooleanAttribute = new BooleanAttributeMetadata();
-                var objPicklistAttributeMetadata = new PicklistAttributeMetadata();
-                var objMultiSelectPicklist = new MultiSelectPicklistAttributeMetadata();
+                BooleanAttributeMetadata objBooleanAttribute = null;
+                PicklistAttributeMetadata objPicklistAttributeMetadata = null;
+                MultiSelectPicklistAttributeMetadata objMultiSelectPicklist = null;
                 var requestAttribute = new CreateAttributeRequest { EntityName = sEntityLogicalName };
 
                 if (!String.IsNullOrEmpty(sOptionType))
